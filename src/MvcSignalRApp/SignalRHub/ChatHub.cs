@@ -1,0 +1,14 @@
+using System.Web.Http;
+using Microsoft.AspNet.SignalR;
+using MvcSignalRApp.SignalRHub;
+
+namespace MvcSignalRApp.SignalRHub
+{
+    public class ChatHub : Hub
+    {
+        public void Send(string name, string message)
+        {
+            Clients.All.addNewMessageToPage(name, message);
+        }
+    }
+}

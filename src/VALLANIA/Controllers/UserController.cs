@@ -1,0 +1,252 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Web;
+using System.Web.Mvc;
+using VALLANIA.Models;
+using System.Data.Entity;
+using System.IO;
+namespace VALLANIA.Controllers
+{
+    public class UserController : Controller
+    {
+        private IUserDB iudb;
+        public UserController(IUserDB u)
+        {
+            iudb = u;
+        }
+        public ActionResult Index()
+        {
+            return View();
+        }
+        [HttpPost]
+        public ActionResult Signup(User u)
+        {
+            if (u != null)
+            {
+                iudb.Save(u);
+                ViewBag.x = true;
+            }
+            else
+            {
+                ViewBag.x = false;
+            }
+
+            return View();
+        }
+        public ActionResult MainPage()
+        {
+            if (Session["login"] != null)
+            {
+                ViewBag.x = iudb.GetFriends(Session["login"].ToString());
+                return View();
+            }
+            else
+            {
+                string uName = Request["UserName"];
+                string uPassword = Request["Password"];
+                if (iudb.Varify(uName, uPassword))
+                {
+                    Session["login"] = uName;
+                    ViewBag.x = iudb.GetFriends(uName);
+                    return View();
+                }
+                return RedirectPermanent("/Home/index");
+            }
+        }
+        public ActionResult FindFriends()
+        {
+            if (Session["login"] != null)
+            {
+                return View();
+            }
+            else
+            {
+                return RedirectPermanent("/Home/Index");
+            }
+        }
+        public ActionResult GetImage()
+        {
+            string user = Session["login"].ToString();
+            return File(iudb.GetImage(user), "image/jpg");
+        }
+        public ActionResult Profile()
+        {
+            if (Session["login"] != null)
+            {
+
+                string Session1 = Session["login"].ToString();
+                ViewBag.x = iudb.Find(Session1);
+                return View();
+            }
+            else
+            {
+                return RedirectPermanent("/Home/Index");
+
+            }
+        }
+        public ActionResult Logout()
+        {
+            Session.Clear();
+            return Redirect("/Home/Index");
+        }
+        public JsonResult CheckUserName(string UName)
+        {
+            if (iudb.CheckUserName(UName))
+            {
+                return Json(true, JsonRequestBehavior.AllowGet);
+            }
+            return Json(false, JsonRequestBehavior.AllowGet);
+        }
+        public JsonResult CheckEmail(string Email)
+        {
+            if (iudb.CheckUserEmail(Email))
+            {
+                return Json(true, JsonRequestBehavior.AllowGet);
+
+            }
+            return Json(false, JsonRequestBehavior.AllowGet);
+
+        }
+        public JsonResult AddFriend(string fName)
+        {
+            string userName = Session["login"].ToString();
+            VALLANIA.Models.Friend f = new VALLANIA.Models.Friend();
+            f.friendName = fName;
+            f.UserName = userName;
+            if (iudb.AddFriend(f))
+            {
+                return Json(true, JsonRequestBehavior.AllowGet);
+
+            }
+            return Json(false, JsonRequestBehavior.AllowGet);
+        }
+        public JsonResult SearchFriends(string uName)
+        {
+            try
+            {
+                if (uName != null)
+                {
+                    return Json(iudb.Friends(Session["login"].ToString(), uName), JsonRequestBehavior.AllowGet);
+                }
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+            catch (Exception e)
+            {
+                return Json(false, JsonRequestBehavior.AllowGet);
+            }
+        }
+        public ActionResult Upload()
+        {
+
+            var postedFile = Request.Files[0];
+            string uName = Session["login"].ToString();
+
+            var filePath = Path.Combine(Server.MapPath("~/Images/"), uName + ".jpg");
+
+            string path = "../Images/" + uName + ".jpg";
+            postedFile.SaveAs(filePath);
+            User u = iudb.SetProfilePicture(uName, path);
+            ViewBag.x = u;
+            return View("profile");
+        }
+        public ActionResult GetFImage(string uName)
+        {
+            string friendName = uName;
+            DatabaseEntities1 d = new DatabaseEntities1();
+            User f = d.Users.Find(friendName);
+            return File(f.ProfilePicture, "image/jpg");
+
+        }
+
+        public ActionResult ChatBox()
+        {
+
+            return View();
+        }
+
+        public ActionResult ChangePassword(changePassword cp)
+        {
+            string uName = Session["login"].ToString();
+            iudb.ChangePassword(uName, cp.NewPassword);
+            return View();
+        }
+        public ActionResult ResetPassword()
+        {
+            string password = Request["Password"];
+            string uName = Request["UNameEmail"];
+            bool v = iudb.ResetPassword(uName, password);
+            return View(v);
+        }
+
+    }
+    public class Users
+    {
+        [Required]
+        private string FirstName;
+
+        [Required(ErrorMessage = "This must be a University Name")]
+        private string LastName;
+        [Required]
+        private string UserName;
+        [Required]
+        private string Email;
+        [Required]
+        private string Password;
+        public string FName
+        {
+            get
+            {
+                return FirstName;
+            }
+            set
+            {
+                FirstName = value;
+            }
+        }
+        public string LName
+        {
+            get
+            {
+                return LastName;
+            }
+            set
+            {
+                LastName = value;
+            }
+        }
+        public string password
+        {
+            get
+            {
+                return Password;
+            }
+            set
+            {
+                Password = value;
+            }
+        }
+        public string UName
+        {
+            get
+            {
+                return UserName;
+            }
+            set
+            {
+                UserName = value;
+            }
+        }
+        public string EMail
+        {
+            get
+            {
+                return Email;
+            }
+            set
+            {
+                Email = value;
+            }
+        }
+
+    }
+}
