@@ -1,0 +1,1 @@
+<%@ Application Inherits="VALLANIA.MvcApplication" Language="C#" %>
