@@ -50,7 +50,7 @@ namespace VALLANIA.Controllers
                     ViewBag.x = iudb.GetFriends(uName);
                     return View();
                 }
-                return RedirectPermanent("/Home/index");
+                return RedirectPermanent("/Home/Index");
             }
         }
         public ActionResult FindFriends()
@@ -147,7 +147,7 @@ namespace VALLANIA.Controllers
             postedFile.SaveAs(filePath);
             User u = iudb.SetProfilePicture(uName, path);
             ViewBag.x = u;
-            return View("profile");
+            return View("Profile");
         }
         public ActionResult GetFImage(string uName)
         {
