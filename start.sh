@@ -29,6 +29,8 @@ http {
 }
 CONF
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
+# Every open chat connection holds a thread of the pool: have enough from the start.
+export MONO_THREADS_PER_CPU=50
 cd "$site/bin"
 fastcgi-mono-server4 /applications=/:"$site" /socket=unix:"$run/fastcgi.sock" &
 nginx -c "$run/nginx.conf" &

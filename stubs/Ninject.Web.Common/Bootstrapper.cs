@@ -48,7 +48,7 @@ namespace Ninject.Web.Common
     {
         public void Init(HttpApplication context)
         {
-            context.EndRequest += (sender, e) => new Bootstrapper().Kernel.Components.Get<ICache>().Clear(HttpContext.Current);
+            context.EndRequest += (sender, e) => new Bootstrapper().Kernel.Components.Get<ICache>().Clear(((HttpApplication)sender).Context);
         }
 
         public void Dispose() { }
