@@ -76,7 +76,7 @@ public class SiteTests(Site site) : IClassFixture<Site>
     public async Task SignUpWithAnEmptyFieldIsRefused()
     {
         var client = Client();
-        Assert.Contains("could not be done", await Post(client, "/User/Signup", $"FirstName=&LastName=L&UserName=e{id}&EMail=e{id}@example.org&Password=pw"));
+        Assert.Contains("This must be a First Name", await Post(client, "/User/Signup", $"FirstName=&LastName=L&UserName=e{id}&EMail=e{id}@example.org&Password=pw"));
         Assert.Equal("false", await client.GetStringAsync("/User/CheckUserName?UName=e" + id));
     }
 
@@ -89,6 +89,8 @@ public class SiteTests(Site site) : IClassFixture<Site>
         Assert.Contains(MainPage, await client.GetStringAsync("/User/MainPage"));
         await client.GetStringAsync("/User/Logout");
         Assert.Contains(HomePage, await client.GetStringAsync("/User/MainPage"));
+        var noRedirect = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        Assert.Equal(HttpStatusCode.Redirect, (await noRedirect.GetAsync(site.Url + "/User/Profile")).StatusCode);
     }
 
     [Fact]
@@ -111,6 +113,8 @@ public class SiteTests(Site site) : IClassFixture<Site>
         var client = await SignUp("p" + id);
         await LogIn(client, "p" + id);
         Assert.Contains($"p{id}@example.org", await client.GetStringAsync("/User/Profile"));
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/User/GetImage")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/User/GetFImage?uName=x" + id)).StatusCode);
         byte[] picture = RandomNumberGenerator.GetBytes(5000);
         var upload = await client.PostAsync("/User/Upload", new MultipartFormDataContent { { new ByteArrayContent(picture), "picture", "me.jpg" } });
         Assert.Contains("/User/GetImage", await upload.Content.ReadAsStringAsync());
@@ -123,6 +127,8 @@ public class SiteTests(Site site) : IClassFixture<Site>
     {
         var client = await SignUp("c" + id);
         await LogIn(client, "c" + id);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/User/ChangePassword")).StatusCode);
+        Assert.Contains("is wrong", await Post(client, "/User/ChangePassword", "OldPassword=new&NewPassword=new&ReNewPassword=new"));
         Assert.Contains("was changed", await Post(client, "/User/ChangePassword", "OldPassword=pw&NewPassword=new&ReNewPassword=new"));
         Assert.Contains(HomePage, await LogIn(Client(), "c" + id));
         Assert.Contains(MainPage, await LogIn(Client(), "c" + id, "new"));

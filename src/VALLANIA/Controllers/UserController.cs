@@ -21,7 +21,7 @@ namespace VALLANIA.Controllers
         [HttpPost]
         public ActionResult Signup(User u)
         {
-            if (u != null)
+            if (u != null && ModelState.IsValid && !iudb.CheckUserName(u.UserName))
             {
                 iudb.Save(u);
                 ViewBag.x = true;
@@ -50,7 +50,7 @@ namespace VALLANIA.Controllers
                     ViewBag.x = iudb.GetFriends(uName);
                     return View();
                 }
-                return RedirectPermanent("/Home/Index");
+                return Redirect("/Home/Index");
             }
         }
         public ActionResult FindFriends()
@@ -61,13 +61,18 @@ namespace VALLANIA.Controllers
             }
             else
             {
-                return RedirectPermanent("/Home/Index");
+                return Redirect("/Home/Index");
             }
         }
         public ActionResult GetImage()
         {
             string user = Session["login"].ToString();
-            return File(iudb.GetImage(user), "image/jpg");
+            string picture = iudb.GetImage(user);
+            if (picture == null)
+            {
+                return HttpNotFound();
+            }
+            return File(picture, "image/jpg");
         }
         public ActionResult Profile()
         {
@@ -80,7 +85,7 @@ namespace VALLANIA.Controllers
             }
             else
             {
-                return RedirectPermanent("/Home/Index");
+                return Redirect("/Home/Index");
 
             }
         }
@@ -140,7 +145,10 @@ namespace VALLANIA.Controllers
 
             var postedFile = Request.Files[0];
             string uName = Session["login"].ToString();
-
+            if (Path.GetFileName(uName) != uName)
+            {
+                return new HttpStatusCodeResult(400);
+            }
             var filePath = Path.Combine(Server.MapPath("~/Images/"), uName + ".jpg");
 
             string path = "../Images/" + uName + ".jpg";
@@ -154,6 +162,11 @@ namespace VALLANIA.Controllers
             string friendName = uName;
             DatabaseEntities1 d = new DatabaseEntities1();
             User f = d.Users.Find(friendName);
+            d.Dispose();
+            if (f == null || f.ProfilePicture == null)
+            {
+                return HttpNotFound();
+            }
             return File(f.ProfilePicture, "image/jpg");
 
         }
@@ -164,11 +177,16 @@ namespace VALLANIA.Controllers
             return View();
         }
 
+        [HttpPost]
         public ActionResult ChangePassword(changePassword cp)
         {
             string uName = Session["login"].ToString();
-            iudb.ChangePassword(uName, cp.NewPassword);
-            return View();
+            bool v = iudb.Varify(uName, cp.OldPassword);
+            if (v)
+            {
+                iudb.ChangePassword(uName, cp.NewPassword);
+            }
+            return View(v);
         }
         public ActionResult ResetPassword()
         {
