@@ -79,8 +79,7 @@ namespace VALLANIA.Controllers
             if (Session["login"] != null)
             {
 
-                string Session1 = Session["login"].ToString();
-                ViewBag.x = iudb.Find(Session1);
+                ViewBag.x = iudb.Find(Session["login"].ToString());
                 return View();
             }
             else
@@ -159,9 +158,8 @@ namespace VALLANIA.Controllers
         }
         public ActionResult GetFImage(string uName)
         {
-            string friendName = uName;
             DatabaseEntities1 d = new DatabaseEntities1();
-            User f = d.Users.Find(friendName);
+            User f = d.Users.Find(uName);
             d.Dispose();
             if (f == null || f.ProfilePicture == null)
             {

@@ -36,8 +36,7 @@ namespace VALLANIA.Models
         {
             using (var d = new DatabaseEntities1())
             {
-                User u = d.Users.Find(uName);
-                return u;
+                return d.Users.Find(uName);
             }
         }
         public bool CheckUserName(string uName)
@@ -75,9 +74,9 @@ namespace VALLANIA.Models
             try
             {
                 d.Users.Find(uEmail);
-                List<User> u = new List<User>((from x in d.Users
-                                               where x.EMail.Equals(uEmail)
-                                               select x).ToList());
+                List<User> u = (from x in d.Users
+                                where x.EMail.Equals(uEmail)
+                                select x).ToList();
                 foreach (var x in u)
                 {
                     if (x != null)
@@ -112,10 +111,9 @@ namespace VALLANIA.Models
             DatabaseEntities1 d = new DatabaseEntities1();
             try
             {
-                List<User> u = (from x in d.Users
-                                where x.UserName.Contains(fName) && !x.UserName.Equals(uName)
-                                select x).ToList();
-                return u;
+                return (from x in d.Users
+                        where x.UserName.Contains(fName) && !x.UserName.Equals(uName)
+                        select x).ToList();
             }
             finally
             {
