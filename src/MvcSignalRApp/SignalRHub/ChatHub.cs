@@ -1,6 +1,5 @@
 using System.Web.Http;
 using Microsoft.AspNet.SignalR;
-using MvcSignalRApp.SignalRHub;
 
 namespace MvcSignalRApp.SignalRHub
 {

@@ -114,7 +114,7 @@ namespace VALLANIA.Controllers
         public JsonResult AddFriend(string fName)
         {
             string userName = Session["login"].ToString();
-            VALLANIA.Models.Friend f = new VALLANIA.Models.Friend();
+            Friend f = new Friend();
             f.friendName = fName;
             f.UserName = userName;
             if (iudb.AddFriend(f))
