@@ -5,6 +5,7 @@ using System.Web.Mvc;
 using VALLANIA.Models;
 using System.Data.Entity;
 using System.IO;
+using System.Net;
 namespace VALLANIA.Controllers
 {
     public class UserController : Controller
@@ -146,7 +147,7 @@ namespace VALLANIA.Controllers
             string uName = Session["login"].ToString();
             if (Path.GetFileName(uName) != uName)
             {
-                return new HttpStatusCodeResult(400);
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
             var filePath = Path.Combine(Server.MapPath("~/Images/"), uName + ".jpg");
 
